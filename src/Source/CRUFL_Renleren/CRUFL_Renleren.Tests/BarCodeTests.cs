@@ -69,6 +69,8 @@ namespace CRUFL_Renleren.Tests
                 Assert.Equal(new Size(200, 200), image.Size);
                 Assert.Equal("hello world", Read(image, ZXing.BarcodeFormat.QR_CODE));
             }
+
+            Assert.NotEqual(path, barCode.QRCode("hello world", 200, 20));
         }
     }
 }

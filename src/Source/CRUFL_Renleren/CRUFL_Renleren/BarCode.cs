@@ -96,7 +96,7 @@ namespace CRUFL_Renleren
         /// <returns>Path of the barcode image file</returns>
         public string QRCode(string data, int size, int margin)
         {
-            string path = GetPath(data, "QRCode", size, 1);
+            string path = GetPath(data, "QRCode", size, margin);
 
             if (File.Exists(path))
             {
