@@ -203,8 +203,8 @@ namespace CRUFL_Renleren
                 height += (verticalPadding * 2);
 
                 var left = horizontalPadding;
-                var wideBarWidth = scaleFactor;
-                var narrowBarWidth = 3 * scaleFactor;
+                var narrowBarWidth = scaleFactor;
+                var wideBarWidth = 3 * scaleFactor;
 
                 var image = new Bitmap(width, height);
                 using (var graphics = Graphics.FromImage(image))
@@ -216,19 +216,19 @@ namespace CRUFL_Renleren
                         switch (encoded[i].ToString())
                         {
                             case "A":
-                                graphics.FillRectangle(BarCodeBackColor, left, verticalPadding, wideBarWidth, height); left += wideBarWidth;
-                                break;
-
-                            case "B":
                                 graphics.FillRectangle(BarCodeBackColor, left, verticalPadding, narrowBarWidth, height); left += narrowBarWidth;
                                 break;
 
+                            case "B":
+                                graphics.FillRectangle(BarCodeBackColor, left, verticalPadding, wideBarWidth, height); left += wideBarWidth;
+                                break;
+
                             case "X":
-                                graphics.FillRectangle(BarCodeColor, left, verticalPadding, wideBarWidth, height); left += wideBarWidth;
+                                graphics.FillRectangle(BarCodeColor, left, verticalPadding, narrowBarWidth, height); left += narrowBarWidth;
                                 break;
 
                             case "Y":
-                                graphics.FillRectangle(BarCodeColor, left, verticalPadding, narrowBarWidth, height); left += narrowBarWidth;
+                                graphics.FillRectangle(BarCodeColor, left, verticalPadding, wideBarWidth, height); left += wideBarWidth;
                                 break;
                         }
                     }
@@ -252,27 +252,27 @@ namespace CRUFL_Renleren
         {
             int width = 0;
 
-            var wideBarWidth = scaleFactor;
-            var narrowBarWidth = 3 * scaleFactor;
+            var narrowBarWidth = scaleFactor;
+            var wideBarWidth = 3 * scaleFactor;
 
             for (int i = 0; i < encodedData.Length; i++)
             {
                 switch (encodedData[i].ToString())
                 {
                     case "A":
-                        width += wideBarWidth;
+                        width += narrowBarWidth;
                         break;
 
                     case "B":
-                        width += narrowBarWidth;
-                        break;
-
-                    case "X":
                         width += wideBarWidth;
                         break;
 
-                    case "Y":
+                    case "X":
                         width += narrowBarWidth;
+                        break;
+
+                    case "Y":
+                        width += wideBarWidth;
                         break;
                 }
             }
